@@ -72,7 +72,7 @@ namespace FactionUnitSort
         {
             if (source == null) return null;
             Plugin.ContentSortMode mode = Plugin.ConfigFor(kind).Value;
-            if (mode == Plugin.ContentSortMode.Game) return source;
+            if (mode == Plugin.ContentSortMode.Default) return source;
 
             var list = source.ToList();
             if (list.Count < 2) return list;
@@ -527,7 +527,8 @@ namespace FactionUnitSort
             var button = _button.GetComponent<Button>();
             if (button != null)
             {
-                button.onClick.RemoveAllListeners();
+                // A new event: RemoveAllListeners would keep the COLOR button's persistent call.
+                button.onClick = new Button.ButtonClickedEvent();
                 button.onClick.AddListener(OnSortClicked);
             }
 
