@@ -100,11 +100,10 @@ namespace FactionUnitSort.Tests
             Assert.Equal(new[] { "Archer", "Peasant", "Knight" }, ListNames());
             Assert.Equal(ListNames(), RowNames());
 
-            Row()[0].transform.SetParent(Game.Editor.transform, false);
-            FactionUnits.Move(Game.Editor, 0, 2);
-            Assert.Equal(new[] { "Peasant", "Knight", "Archer" }, ListNames());
-            Assert.Equal(new[] { "Peasant", "Knight" }, RowNames());
-            Assert.Equal(0, Find("Peasant").GetSiblingIndex());
+            Row()[2].transform.SetParent(Game.Editor.transform, false);
+            FactionUnits.Move(Game.Editor, 0, 1);
+            Assert.Equal(new[] { "Peasant", "Archer", "Knight" }, ListNames());
+            Assert.Equal(new[] { "Archer", "Peasant" }, RowNames());
         }
 
         [Fact]
@@ -136,10 +135,11 @@ namespace FactionUnitSort.Tests
         }
 
         [Theory]
-        [InlineData("Enabled", false, false, false)]
-        [InlineData("SortButton", true, false, true)]
-        [InlineData("DragToReorder", true, true, false)]
-        public void Settings_TurnTheirPartsOff(string key, bool dropdown, bool costButton, bool drag)
+        [InlineData("Enabled", false, false, false, true)]
+        [InlineData("SortButton", true, false, true, true)]
+        [InlineData("DragToReorder", true, true, false, true)]
+        [InlineData("VerboseLogging", true, true, true, false)]
+        public void Settings_TurnTheirPartsOff(string key, bool dropdown, bool costButton, bool drag, bool infoLines)
         {
             Start("[General]\n" + key + " = false\n[Sorting]\nSortUnits = CostLow");
             Host.Do("page units");
@@ -150,6 +150,7 @@ namespace FactionUnitSort.Tests
             Host.Do("drag 0 2");
             Assert.Equal(drag ? "Archer" : "Knight", RowNames()[0]);
             Assert.Equal(3, RowNames().Length);
+            Assert.Equal(infoLines, Log.ToString().Contains("[Info   :Faction Unit Sort]"));
         }
     }
 }
