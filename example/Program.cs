@@ -2,6 +2,7 @@
 // the plugin through the stand-in Chainloader as BepInEx would, then reads player actions,
 // one a line, from standard input and prints the screen after each.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -75,8 +76,11 @@ public static class Host
                 Player.Drag(row[from].gameObject, ((RectTransform)row[to].transform).position);
                 return null;
             case "language":
-                try { Localizer.SetLanguage(arg); }
-                catch (ArgumentException) { return "no language '" + arg + "'"; }
+                bool known;
+                try { known = arg.Length > 0 && CultureInfo.GetCultureInfo(arg, true) != null; }
+                catch (CultureNotFoundException) { known = false; }
+                if (!known) return "no language '" + arg + "'";
+                Localizer.SetLanguage(arg);
                 return null;
             case "close":
                 if (Game.Editor.isOpen) Game.Editor.Close();
