@@ -40,14 +40,20 @@ namespace DM
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<UnitBlueprint> GetUserUnitBlueprintsByNamePartAndType(string namePart)
         {
-            return Read<UnitBlueprint>("Units", namePart, (unit, text) => uint.TryParse(text.Trim(), out unit.Cost));
+            return Read<UnitBlueprint>("Units", namePart, LoadCost);
+        }
+
+        // A unit file holds its cost.
+        static void LoadCost(UnitBlueprint unit, string text)
+        {
+            uint.TryParse(text.Trim(), out unit.Cost);
         }
 
         // A faction file names its units, one a line.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<Faction> GetUserFactionsByNamePartAndType(string namePart)
         {
-            var units = Read<UnitBlueprint>("Units", null, (unit, text) => uint.TryParse(text.Trim(), out unit.Cost));
+            var units = Read<UnitBlueprint>("Units", null, LoadCost);
             return Read<Faction>("Factions", namePart, (faction, text) => faction.Units = text
                 .Split('\n').Select(line => units.FirstOrDefault(u => u.Entity.Name == line.Trim()))
                 .Where(u => u != null).ToArray());
