@@ -91,7 +91,8 @@ public static class Host
         }
     }
 
-    static UnitButtonBase[] Row()
+    // The faction row's unit buttons, left to right.
+    public static UnitButtonBase[] Row()
     {
         return Game.Editor.FactionListParent.GetComponentsInChildren<UnitButtonBase>(false);
     }

@@ -26,6 +26,12 @@ namespace UnityEngine
             for (int i = 0; i < Mathf.RoundToInt(seconds / FrameTime); i++) Frame();
         }
 
+        // The hierarchy's tops, in the order they were made; later ones draw on top.
+        static GameObject[] Roots()
+        {
+            return GameObject.All.Where(g => g.transform.parent == null).ToArray();
+        }
+
         static MonoBehaviour[] Behaviours()
         {
             return Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled).ToArray();
@@ -39,8 +45,7 @@ namespace UnityEngine
             Input.mousePosition = new Vector3(x, Screen.height - y, 0f);
             Frame();
             Graphic hit = null;
-            var roots = GameObject.All.Where(g => g.transform.parent == null).ToList();
-            foreach (var graphic in roots.SelectMany(g => g.GetComponentsInChildren<Graphic>(false)))
+            foreach (var graphic in Roots().SelectMany(g => g.GetComponentsInChildren<Graphic>(false)))
             {
                 if (graphic.raycastTarget && RectTransformUtility.RectangleContainsScreenPoint((RectTransform)graphic.transform, Input.mousePosition, null))
                     hit = graphic;
@@ -74,7 +79,7 @@ namespace UnityEngine
         // The game closes: every object goes. The next start begins a new world.
         public static void Quit()
         {
-            foreach (var go in GameObject.All.Where(g => g.transform.parent == null).ToList()) Object.Destroy(go);
+            foreach (var go in Roots()) Object.Destroy(go);
             Event.current = null;
         }
     }

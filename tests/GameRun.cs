@@ -82,14 +82,9 @@ namespace FactionUnitSort.Tests
             return Host.Do("click " + (rect.x + 5f) + " " + (rect.y + 5f));
         }
 
-        protected static UnitButtonBase[] Row()
-        {
-            return Game.Editor.FactionListParent.GetComponentsInChildren<UnitButtonBase>(false);
-        }
-
         protected static string[] RowNames()
         {
-            return Row().Select(b => b.name).ToArray();
+            return Host.Row().Select(b => b.name).ToArray();
         }
 
         // The faction's own list, which the row must match.

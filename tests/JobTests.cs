@@ -123,7 +123,7 @@ namespace FactionUnitSort.Tests
 
             Host.Do("drag 0 2");
             Assert.Equal(new[] { "Archer", "Peasant", "Knight", "Squire" }, RowNames());
-            Assert.Equal(Vector3.one, Row()[2].transform.localScale);
+            Assert.Equal(Vector3.one, Host.Row()[2].transform.localScale);
             Host.Do("drag 3 0");
             Assert.Equal(new[] { "Squire", "Archer", "Peasant", "Knight" }, RowNames());
             Assert.Equal(RowNames(), ListNames());

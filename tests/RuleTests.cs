@@ -100,7 +100,7 @@ namespace FactionUnitSort.Tests
             Assert.Equal(new[] { "Archer", "Peasant", "Knight" }, ListNames());
             Assert.Equal(ListNames(), RowNames());
 
-            Row()[2].transform.SetParent(Game.Editor.transform, false);
+            Host.Row()[2].transform.SetParent(Game.Editor.transform, false);
             FactionUnits.Move(Game.Editor, 0, 1);
             Assert.Equal(new[] { "Peasant", "Archer", "Knight" }, ListNames());
             Assert.Equal(new[] { "Archer", "Peasant" }, RowNames());
@@ -111,8 +111,8 @@ namespace FactionUnitSort.Tests
         {
             Start();
             Host.Do("editor Medieval");
-            var knight = Row()[0].gameObject;
-            Player.Drag(knight, Row()[1].transform.position);
+            var knight = Host.Row()[0].gameObject;
+            Player.Drag(knight, Host.Row()[1].transform.position);
             Player.Frame();
             Player.Frame();
             Player.Press(knight);
