@@ -492,7 +492,7 @@ namespace FactionUnitSort
             try { _button.transform.SetSiblingIndex(source.transform.GetSiblingIndex() + 1); }
             catch { }
 
-            var sourceRect = ((Component)source).transform as RectTransform;
+            var sourceRect = source.transform as RectTransform;
             var rect = _button.transform as RectTransform;
             if (sourceRect != null && rect != null)
             {
@@ -503,22 +503,20 @@ namespace FactionUnitSort
                 rect.localScale = sourceRect.localScale;
                 MatchSize(rect, sourceRect);
 
-                if (((Component)source).transform.parent == null
-                    || ((Component)((Component)source).transform.parent)
-                        .GetComponent<LayoutGroup>() == null)
+                if (source.transform.parent == null
+                    || source.transform.parent.GetComponent<LayoutGroup>() == null)
                 {
                     // Step right by the source's own width (+ a margin) and keep
                     // the row's y. If that would run off the right edge of the
                     // screen, step left instead.
-                    var component = rect;
                     float offset = Mathf.Max(8f,
                         sourceRect.rect.width * 0.06f);
                     Vector2 origin = sourceRect.anchoredPosition;
-                    component.anchoredPosition = origin
+                    rect.anchoredPosition = origin
                         + new Vector2(sourceRect.rect.width + offset, 0f);
                     if (ExceedsScreen(rect))
                     {
-                        component.anchoredPosition = origin
+                        rect.anchoredPosition = origin
                             - new Vector2(sourceRect.rect.width + offset, 0f);
                     }
                 }
@@ -536,7 +534,7 @@ namespace FactionUnitSort
             SetLabel(_button, ButtonLabel);
             UpdateSwatch();
             Plugin.LogInfo("[FactionSort] added the COST button (cloned from '"
-                + Path(((Component)source).transform) + "')");
+                + Path(source.transform) + "')");
         }
 
         void OnSortClicked()
@@ -552,14 +550,14 @@ namespace FactionUnitSort
 
         Button FindSourceButton()
         {
-            var buttons = ((Component)_manager.transform.root).GetComponentsInChildren<Button>(true);
+            var buttons = _manager.transform.root.GetComponentsInChildren<Button>(true);
             Button colorPage = null, byName = null, byLabel = null;
             for (int i = 0; i < buttons.Length; i++)
             {
                 Button candidate = buttons[i];
-                if (candidate == null || ((Component)candidate).gameObject.name == ButtonName) continue;
+                if (candidate == null || candidate.gameObject.name == ButtonName) continue;
                 if (colorPage == null && CallsColorPage(candidate)) colorPage = candidate;
-                string name = ((Component)candidate).gameObject.name.ToLowerInvariant();
+                string name = candidate.gameObject.name.ToLowerInvariant();
                 if (byName == null && name.Contains("color")) byName = candidate;
                 if (byLabel == null && LabelContains(candidate, "color")) byLabel = candidate;
             }
@@ -569,12 +567,12 @@ namespace FactionUnitSort
             for (int i = 0; i < buttons.Length; i++)
             {
                 Button candidate = buttons[i];
-                if (candidate == null || ((Component)candidate).gameObject.name == ButtonName) continue;
-                var rect = ((Component)candidate).transform as RectTransform;
+                if (candidate == null || candidate.gameObject.name == ButtonName) continue;
+                var rect = candidate.transform as RectTransform;
                 if (rect == null) continue;
                 if (rect.rect.height < 20f || rect.rect.height > 90f) continue;
-                if (((Component)candidate).transform.parent != null
-                    && ((Component)((Component)candidate).transform.parent).GetComponent<LayoutGroup>() != null)
+                if (candidate.transform.parent != null
+                    && candidate.transform.parent.GetComponent<LayoutGroup>() != null)
                     continue;
                 if (LabelOf(candidate) == null) continue;
                 return candidate;
