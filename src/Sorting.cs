@@ -27,26 +27,14 @@ namespace FactionUnitSort
     static class ContentSort
     {
         // Reflection lookups and file times are cached per type / key.
-        static readonly System.Collections.Generic.Dictionary<System.Type,
-            System.Reflection.MethodInfo> WriteTimeCache =
-                new System.Collections.Generic.Dictionary<
-                    System.Type, System.Reflection.MethodInfo>();
-        static readonly System.Collections.Generic.Dictionary<System.Type,
-            System.Reflection.PropertyInfo> FilePathCache =
-                new System.Collections.Generic.Dictionary<
-                    System.Type, System.Reflection.PropertyInfo>();
-        static readonly System.Collections.Generic.Dictionary<System.Type,
-            System.Reflection.MethodInfo> CostCache =
-                new System.Collections.Generic.Dictionary<
-                    System.Type, System.Reflection.MethodInfo>();
-        static readonly System.Collections.Generic.Dictionary<string, System.DateTime> FileTimeCache =
-                new System.Collections.Generic.Dictionary<string, System.DateTime>(
-                    System.StringComparer.Ordinal);
-        static readonly System.Collections.Generic.Dictionary<string,
-            System.Reflection.MemberInfo> MemberCache =
-                new System.Collections.Generic.Dictionary<string, System.Reflection.MemberInfo>(
-                    System.StringComparer.Ordinal);
-        static System.DateTime _fileTimeExpiry;
+        static readonly Dictionary<Type, MethodInfo> WriteTimeCache = new Dictionary<Type, MethodInfo>();
+        static readonly Dictionary<Type, PropertyInfo> FilePathCache = new Dictionary<Type, PropertyInfo>();
+        static readonly Dictionary<Type, MethodInfo> CostCache = new Dictionary<Type, MethodInfo>();
+        static readonly Dictionary<string, DateTime> FileTimeCache =
+            new Dictionary<string, DateTime>(StringComparer.Ordinal);
+        static readonly Dictionary<string, MemberInfo> MemberCache =
+            new Dictionary<string, MemberInfo>(StringComparer.Ordinal);
+        static DateTime _fileTimeExpiry;
 
         struct Keyed
         {
@@ -66,8 +54,7 @@ namespace FactionUnitSort
             }
         }
 
-        internal static System.Collections.Generic.IEnumerable<T> Apply<T>(
-            System.Collections.Generic.IEnumerable<T> source, ContentKind kind)
+        internal static IEnumerable<T> Apply<T>(IEnumerable<T> source, ContentKind kind)
             where T : class
         {
             if (source == null) return null;
@@ -77,7 +64,7 @@ namespace FactionUnitSort
             var list = source.ToList();
             if (list.Count < 2) return list;
 
-            var keyed = new System.Collections.Generic.List<Keyed>(list.Count);
+            var keyed = new List<Keyed>(list.Count);
             for (int i = 0; i < list.Count; i++)
             {
                 T raw = list[i];
@@ -109,18 +96,18 @@ namespace FactionUnitSort
         // ---------------------------------------------------------------
 
         // File timestamps are cached and the cache dies every 30 seconds.
-        static System.DateTime FileTimeOf(string path)
+        static DateTime FileTimeOf(string path)
         {
-            if (System.DateTime.UtcNow > _fileTimeExpiry)
+            if (DateTime.UtcNow > _fileTimeExpiry)
             {
                 FileTimeCache.Clear();
-                _fileTimeExpiry = System.DateTime.UtcNow.AddSeconds(30);
+                _fileTimeExpiry = DateTime.UtcNow.AddSeconds(30);
             }
 
-            System.DateTime cached;
+            DateTime cached;
             if (FileTimeCache.TryGetValue(path, out cached)) return cached;
 
-            System.DateTime value = System.DateTime.MinValue;
+            DateTime value = DateTime.MinValue;
             try
             {
                 if (!string.IsNullOrEmpty(path) && System.IO.File.Exists(path))
@@ -134,24 +121,24 @@ namespace FactionUnitSort
         // Write time the wrapper exposes: GetWriteTime() first, then the file
         // behind FilePath. MinValue when neither is readable, so broken rows
         // settle at a stable end.
-        internal static System.DateTime TimeOf(object item)
+        internal static DateTime TimeOf(object item)
         {
-            if (item == null) return System.DateTime.MinValue;
-            System.Type type = item.GetType();
+            if (item == null) return DateTime.MinValue;
+            Type type = item.GetType();
 
-            System.Reflection.MethodInfo write;
+            MethodInfo write;
             if (!WriteTimeCache.TryGetValue(type, out write))
             {
                 write = type.GetMethod("GetWriteTime", BindingFlags.Public | BindingFlags.Instance,
-                    null, System.Type.EmptyTypes, null);
+                    null, Type.EmptyTypes, null);
                 WriteTimeCache[type] = write;
             }
-            if (write != null && write.ReturnType == typeof(System.DateTime))
+            if (write != null && write.ReturnType == typeof(DateTime))
             {
-                try { return (System.DateTime)write.Invoke(item, null); } catch { }
+                try { return (DateTime)write.Invoke(item, null); } catch { }
             }
 
-            System.Reflection.PropertyInfo filePath;
+            PropertyInfo filePath;
             if (!FilePathCache.TryGetValue(type, out filePath))
             {
                 filePath = type.GetProperty("FilePath", BindingFlags.Public | BindingFlags.Instance);
@@ -166,7 +153,7 @@ namespace FactionUnitSort
                 }
                 catch { }
             }
-            return System.DateTime.MinValue;
+            return DateTime.MinValue;
         }
 
         // Display name: Entity.Name first, then the item's own Name.
@@ -215,7 +202,7 @@ namespace FactionUnitSort
             }
 
             var type = item.GetType();
-            System.Reflection.MethodInfo method;
+            MethodInfo method;
             if (!CostCache.TryGetValue(type, out method))
             {
                 // Exact name, not a substring match.
@@ -244,7 +231,7 @@ namespace FactionUnitSort
             // Entries whose payload is an ARRAY of blueprints are summed.
             try
             {
-                var array = Member(item, "Units") as System.Array;
+                var array = Member(item, "Units") as Array;
                 if (array != null)
                 {
                     uint sum = 0;
@@ -262,18 +249,18 @@ namespace FactionUnitSort
             if (target == null) return null;
             var type = target.GetType();
             string cacheKey = type.AssemblyQualifiedName + "|" + name;
-            System.Reflection.MemberInfo member;
+            MemberInfo member;
             if (!MemberCache.TryGetValue(cacheKey, out member))
             {
-                member = (System.Reflection.MemberInfo)type.GetProperty(
+                member = (MemberInfo)type.GetProperty(
                     name, BindingFlags.Public | BindingFlags.Instance)
                     ?? type.GetField(name,
                         BindingFlags.Public | BindingFlags.Instance);
                 MemberCache[cacheKey] = member;
             }
-            var property = member as System.Reflection.PropertyInfo;
+            var property = member as PropertyInfo;
             if (property != null) return property.GetValue(target, null);
-            var field = member as System.Reflection.FieldInfo;
+            var field = member as FieldInfo;
             return field != null ? field.GetValue(target) : null;
         }
     }
@@ -286,7 +273,7 @@ namespace FactionUnitSort
     static class UnitListSortPatch
     {
         [HarmonyPostfix]
-        internal static void Postfix(ref System.Collections.Generic.IEnumerable<Landfall.TABS.UnitBlueprint> __result)
+        internal static void Postfix(ref IEnumerable<Landfall.TABS.UnitBlueprint> __result)
         {
             if (!Plugin.CfgEnabled.Value) return;
             try { __result = ContentSort.Apply(__result, ContentKind.Units); }
@@ -298,7 +285,7 @@ namespace FactionUnitSort
     static class FactionListSortPatch
     {
         [HarmonyPostfix]
-        internal static void Postfix(ref System.Collections.Generic.IEnumerable<Landfall.TABS.Faction> __result)
+        internal static void Postfix(ref IEnumerable<Landfall.TABS.Faction> __result)
         {
             if (!Plugin.CfgEnabled.Value) return;
             try { __result = ContentSort.Apply(__result, ContentKind.Factions); }
@@ -310,7 +297,7 @@ namespace FactionUnitSort
     static class BattleListSortPatch
     {
         [HarmonyPostfix]
-        internal static void Postfix(ref System.Collections.Generic.IEnumerable<Landfall.TABS.Workshop.TABSCampaignLevelAsset> __result)
+        internal static void Postfix(ref IEnumerable<Landfall.TABS.Workshop.TABSCampaignLevelAsset> __result)
         {
             if (!Plugin.CfgEnabled.Value) return;
             try { __result = ContentSort.Apply(__result, ContentKind.Battles); }
@@ -322,7 +309,7 @@ namespace FactionUnitSort
     static class CampaignListSortPatch
     {
         [HarmonyPostfix]
-        internal static void Postfix(ref System.Collections.Generic.IEnumerable<Landfall.TABS.Workshop.TABSCampaignAsset> __result)
+        internal static void Postfix(ref IEnumerable<Landfall.TABS.Workshop.TABSCampaignAsset> __result)
         {
             if (!Plugin.CfgEnabled.Value) return;
             try { __result = ContentSort.Apply(__result, ContentKind.Campaigns); }
@@ -334,7 +321,7 @@ namespace FactionUnitSort
     static class MapListSortPatch
     {
         [HarmonyPostfix]
-        internal static void Postfix(ref System.Collections.Generic.IEnumerable<LevelCreator.CustomMap> __result)
+        internal static void Postfix(ref IEnumerable<LevelCreator.CustomMap> __result)
         {
             if (!Plugin.CfgEnabled.Value) return;
             try { __result = ContentSort.Apply(__result, ContentKind.Maps); }
