@@ -29,9 +29,9 @@ namespace FactionUnitSort
             try
             {
                 if (AddedUnitsField == null) return;
-                var wrapper = AddedUnitsField.FieldType;
-                if (!wrapper.IsGenericType) return;
-                var type = wrapper.GetGenericArguments()[0];
+                var listType = AddedUnitsField.FieldType;
+                if (!listType.IsGenericType) return;
+                var type = listType.GetGenericArguments()[0];
                 UnitField = type.GetField("unit", Instance);
                 ButtonField = type.GetField("spawnedButton", Instance);
             }

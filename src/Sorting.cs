@@ -345,7 +345,7 @@ namespace FactionUnitSort
         GameObject _button;
         float _nextScan;
         bool _warnedNoSource;
-        bool _warnedNoManager;
+        bool _warnedNoUnitList;
         Image _swatch;
 
         void Update()
@@ -361,9 +361,9 @@ namespace FactionUnitSort
         {
             if (!FactionUnits.Available)
             {
-                if (!_warnedNoManager)
+                if (!_warnedNoUnitList)
                 {
-                    _warnedNoManager = true;
+                    _warnedNoUnitList = true;
                     Plugin.LogWarn("[FactionSort] the faction editor's unit list could not be"
                         + " reflected - sorting and dragging are disabled");
                 }
